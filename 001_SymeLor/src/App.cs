@@ -68,6 +68,11 @@ namespace SymeLor
             };
             localServerManager.StopLocalServer();//关闭模型推理后端
             SingleInstanceDetect();//单实例检测
+            // 启动时提高进程优先级，保证实时音频
+            if (basicSettingConfigBean.BasicSettingAutoConfigPriWhenStart)
+            {
+                System.Diagnostics.Process.GetCurrentProcess().PriorityClass = System.Diagnostics.ProcessPriorityClass.High;
+            }
             deviceManager.AudioProcesser = audioProcesser;
             LoginWindow loginWindow = new LoginWindow();
             loginWindow.Show();

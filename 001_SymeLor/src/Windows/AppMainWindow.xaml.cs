@@ -43,6 +43,7 @@ namespace SymeLor.Windows
             // the window builds.
             App.appMainWindow = this;
             InitializeComponent();
+            DataContext = new AppMainWindowDataContextBean();
 
             _notifyIcon = new System.Windows.Forms.NotifyIcon();
             Stream manifestResourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("SymeLor.Resources.Icon.APP图标.app_64_notif.ico");
@@ -478,6 +479,18 @@ namespace SymeLor.Windows
                 App.basicSettingConfigBean.BasicSettingAutoConfigPriWhenStart = basicSettingWindow.AutoConfigPriWhenStart;
                 App.basicSettingConfigBean.BasicSettingAudoLogin = basicSettingWindow.AutoLogin;
                 App.basicSettingConfigBean.BasicSettingToStatusBarWhenClose = basicSettingWindow.ToStatusBarWhenClose;
+                // 开机自启: 写入或删除当前用户的 Run 项
+                using (Microsoft.Win32.RegistryKey runKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true))
+                {
+                    if (App.basicSettingConfigBean.BasicSettingStartWhenBoot)
+                    {
+                        runKey.SetValue("SymeLor", "\"" + Assembly.GetEntryAssembly().Location + "\"");
+                    }
+                    else
+                    {
+                        runKey.DeleteValue("SymeLor", false);
+                    }
+                }
             }
         }
 
@@ -786,6 +799,12 @@ namespace SymeLor.Windows
         /// <param name="e">事件对象</param>
         private void 关闭窗口按钮_Click(object sender, RoutedEventArgs e)
         {
+            // 关闭时最小化到托盘: Window_StateChanged 会隐藏窗口
+            if (App.basicSettingConfigBean.BasicSettingToStatusBarWhenClose)
+            {
+                this.WindowState = WindowState.Minimized;
+                return;
+            }
             this.Close();
         }
         /// <summary>
