@@ -1,6 +1,3 @@
-using HandyControl.Data;
-using HandyControl.Themes;
-using HandyControl.Tools;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

@@ -1,5 +1,4 @@
 using SymeLor.Beans;
-using SymeLor.utils;
 using NAudio.Dsp;
 using System;
 using System.Collections.Generic;
