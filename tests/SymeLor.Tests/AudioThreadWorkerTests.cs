@@ -1,4 +1,3 @@
-using SymeLor;
 using System.Collections.Generic;
 using Xunit;
 

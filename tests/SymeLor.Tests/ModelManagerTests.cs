@@ -1,4 +1,3 @@
-using SymeLor;
 using SymeLor.Beans;
 using System;
 using System.Collections.Generic;
@@ -11,6 +10,8 @@ namespace SymeLor.Tests
 {
     public class ModelManagerTests : IDisposable
     {
+        private static readonly string serverMd5 = BitConverter.ToString(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes("weights"))).Replace("-", "").ToLower();
+
         private readonly string voicesDir = Path.Combine(Path.GetTempPath(), "SymeLorTests_" + Guid.NewGuid().ToString("N"));
 
         public void Dispose()
@@ -31,11 +32,6 @@ namespace SymeLor.Tests
                 Directory.CreateDirectory(modelDir);
                 File.WriteAllText(Path.Combine(modelDir, "info.json"), "{\"Version\":\"" + localVersion + "\"}");
                 File.WriteAllText(Path.Combine(modelDir, "model.onnx"), localContent);
-            }
-            string serverMd5;
-            using (MD5 md5 = MD5.Create())
-            {
-                serverMd5 = BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes("weights"))).Replace("-", "").ToLower();
             }
             ModelBean model = new ModelBean()
             {
