@@ -66,8 +66,13 @@ namespace SymeLor
                     new List<AdvertiseBean>()
                 }
             };
-            localServerManager.StopLocalServer();//关闭模型推理后端
             SingleInstanceDetect();//单实例检测
+            // A second copy only shuts down: the local server belongs to the running copy.
+            if (!instanceGet)
+            {
+                return;
+            }
+            localServerManager.StopLocalServer();//关闭模型推理后端
             // 启动时提高进程优先级，保证实时音频
             if (basicSettingConfigBean.BasicSettingAutoConfigPriWhenStart)
             {
@@ -79,10 +84,10 @@ namespace SymeLor
         }
 
         private System.Threading.Mutex singleInstanceMutex;
+        private bool instanceGet=false;
 
         private void SingleInstanceDetect()
         {
-            bool instanceGet=false;
             // The named mutex is created already owned; instanceGet is false when another process
             // holds "SymeLor". It is kept in a field so it stays referenced while this copy runs.
             singleInstanceMutex = new System.Threading.Mutex(true, "SymeLor",out instanceGet);
@@ -95,6 +100,11 @@ namespace SymeLor
 
         private void Application_Exit(object sender, ExitEventArgs e)
         {
+            // A second copy leaves the running copy's local server alone.
+            if (!instanceGet)
+            {
+                return;
+            }
             // Stop the timer first so no key check starts while the app is closing.
             if (userAPIKeyRotationTimer != null)
             {

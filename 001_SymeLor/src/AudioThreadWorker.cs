@@ -234,15 +234,19 @@ namespace SymeLor
                             {
                                 outputAudio.Add(buffer[i]);
                             }
+                            copyStream.Dispose();
                         }
                         else
                         {
-                            outputAudio.Clear();
+                            // A new list: the old one is still the previous chunk's tail.
+                            outputAudio = new List<float>();
                             for (long i=0; i < job.modelInputSampleVector.Count; i++)
                             {
                                 outputAudio.Add(0);
                             }
                         }
+                        response?.Dispose();
+                        content.Dispose();
                     }
                     // The output is forced to the input's length. Padding goes at the end and
                     // excess is dropped from the start, so the newest samples stay aligned with

@@ -108,7 +108,9 @@ namespace SymeLor
             asioOut.InputChannelOffset = AsioSelectInputChanelIndex;
 
             // 创建输出缓冲区
-            bufferedWaveProvider = new BufferedWaveProvider(new WaveFormat()); // 设置合适的格式
+            // With a provider, InitRecordAndPlayback takes the rate from its format, so the format
+            // carries the configured rate.
+            bufferedWaveProvider = new BufferedWaveProvider(new WaveFormat(SampleRate, 2)); // 设置合适的格式
 
             // 设置输出通道的偏移量
             asioOut.ChannelOffset = AsioSelectOutputChanelIndex;
@@ -140,10 +142,13 @@ namespace SymeLor
             this.AudioProcesser.PrepareToPlay();
             StartASIODevice();
         }
+        /// <summary>
+        /// The device stops first so no callback can reach the processor once it is released.
+        /// </summary>
         public void StopPipeline()
         {
-            this.AudioProcesser.ReleaseResources();
             StopASIODevice();
+            this.AudioProcesser.ReleaseResources();
         }
         /// <summary>
         /// Runs on the driver's callback thread. Only the first recorded input buffer is processed.
@@ -200,8 +205,8 @@ namespace SymeLor
             float workingMaxVal = 0.001F;
             for (int i = 0; i < data.Length; i++)
             {
-                if (data[i] > workingMaxVal)
-                    workingMaxVal = data[i];
+                if (Math.Abs(data[i]) > workingMaxVal)
+                    workingMaxVal = Math.Abs(data[i]);
             }
             Volume = (float)(20 * Math.Log10(workingMaxVal));
             App.appMainWindow.UpdateVolumeBar();
@@ -219,13 +224,13 @@ namespace SymeLor
                 case NAudio.Wave.Asio.AsioSampleType.Int32LSB:
                     for (int i = 0; i < bufferSize; i++)
                     {
-                        Buffer.BlockCopy(BitConverter.GetBytes((int)(outputAudio[i] * 2147483648f)), 0, outTypes, i * typeSize, typeSize);
+                        Buffer.BlockCopy(BitConverter.GetBytes((int)Math.Max(int.MinValue, Math.Min(int.MaxValue, outputAudio[i] * 2147483648.0))), 0, outTypes, i * typeSize, typeSize);
                     }
                     break;
                 case NAudio.Wave.Asio.AsioSampleType.Int16LSB:
                     for (int i = 0; i < bufferSize; i++)
                     {
-                        Buffer.BlockCopy(BitConverter.GetBytes((Int16)(outputAudio[i] * 32767f)), 0, outTypes, i * typeSize, typeSize);
+                        Buffer.BlockCopy(BitConverter.GetBytes((Int16)Math.Max(Int16.MinValue, Math.Min(Int16.MaxValue, outputAudio[i] * 32767f))), 0, outTypes, i * typeSize, typeSize);
                     }
                     break;
                 case NAudio.Wave.Asio.AsioSampleType.Float32LSB:

@@ -89,8 +89,13 @@ namespace SymeLor
                 {
                 }
             }
-            // Only this flag is cleared. The init and load flags keep their values.
+            // A new server process starts empty, so it must be initialised and load the encoder
+            // and voice model again.
             IsServerStart = false;
+            IsServerinit = false;
+            IsServerLoadHubert = false;
+            IsServerLoadModelA = false;
+            LoadedVoiceModelIndex = -1;
         }
         public void StartLocalServer(Window window)
         {
@@ -102,9 +107,25 @@ namespace SymeLor
                 processStartInfo.CreateNoWindow = true;
                 processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             }
-            // The init request follows the launch at once, and any failure there ends the app.
+            // The init request waits until the new process accepts connections on its port, or
+            // until the client's timeout or the process's exit. Any failure there ends the app.
             localServerProcess = Process.Start(processStartInfo);
             IsServerStart = true;
+            Stopwatch portWatch = Stopwatch.StartNew();
+            while (portWatch.Elapsed < httpClient.Timeout && !localServerProcess.HasExited)
+            {
+                try
+                {
+                    using (new TcpClient(new Uri(SymeLor.Beans.AppConfig.LocalServerHOST).Host, LocalServerPort))
+                    {
+                        break;
+                    }
+                }
+                catch (SocketException)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+            }
             ApiInitLocalServer(window);
         }
 

@@ -116,19 +116,19 @@ namespace SymeLor
             }
              string content = File.ReadAllText(infoJsonPath);
              ModelBean jsonModel= JsonConvert.DeserializeObject<ModelBean>(content);
+            //校验文件列表
+             bool allFileListRight= checkFileListRight(folderPath,hubertModel.oss_files);
+            hubertModel.IsAllFileRight = allFileListRight;
              //校验版本号
              if(jsonModel.Version!= hubertModel.Version)
             {
                 // On a version mismatch the model is still flagged ready, so the older local files
-                // stay in use. File checksums are not checked in this branch.
+                // stay in use. The file list was checked above, so each file's local path is set.
                 hubertModel.StatusENU = ModelBean.STATUS_ENU_DOWNLOAD_FINE_NEED_UPDATE;
                 App.modelManager.HuberModelReady = true;
                 return;
             }
 
-            //校验文件列表
-             bool allFileListRight= checkFileListRight(folderPath,hubertModel.oss_files);
-            hubertModel.IsAllFileRight = allFileListRight;
             if (hubertModel.IsAllFileRight)
             {
                 hubertModel.StatusENU = ModelBean.STATUS_ENU_DOWNLOAD_FINE_AND_NO_UPDATE;

@@ -157,8 +157,6 @@ namespace SymeLor
                 isSuccess = response.IsSuccessStatusCode;
 
                 isSuccess = response.IsSuccessStatusCode;
-                ModelBean modelBean = JsonConvert.DeserializeObject<ModelBean>(response.Content.ReadAsStringAsync().Result);
-                App.modelManager.HubertModel = modelBean;
 
             }
             catch (Exception e)

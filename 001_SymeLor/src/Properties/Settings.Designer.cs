@@ -417,6 +417,15 @@ namespace SymeLor.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("0.05")]
+        public float DEFAULT_fSafeZoneLength {
+            get {
+                return ((float)(this["DEFAULT_fSafeZoneLength"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("0.5")]
         public float DEFAULT_fECOModelSafeLength {
             get {

@@ -54,6 +54,7 @@ namespace SymeLor.Windows
         {
             InitializeComponent();
             IDAWSampleRate = App.advanceSettingConfigBean.iDAWSampleRate;
+            FSafeZoneLength = App.audioProcesserConfigBean.FSafeZoneLength;
             FCrossFadeLength = App.advanceSettingConfigBean.fCrossFadeLength;
             FSampleVolumeWorkActiveVal = App.advanceSettingConfigBean.fSampleVolumeWorkActiveVal;
             FPrefixLength = App.advanceSettingConfigBean.fPrefixLength;
@@ -78,6 +79,7 @@ namespace SymeLor.Windows
         private void Button_LOAD_DEFAULT_Click(object sender, RoutedEventArgs e)
         {
             IDAWSampleRate = Properties.Settings.Default.DEFAULT_iDAWSampleRate;
+            FSafeZoneLength = Properties.Settings.Default.DEFAULT_fSafeZoneLength;
             FCrossFadeLength = Properties.Settings.Default.DEFAULT_fCrossFadeLength;
             FSampleVolumeWorkActiveVal = Properties.Settings.Default.DEFAULT_fSampleVolumeWorkActiveVal;
             FPrefixLength = Properties.Settings.Default.DEFAULT_fPrefixLength;
