@@ -90,6 +90,7 @@ namespace SymeLor
                             }
                         };
                         await webClient.DownloadFileTaskAsync(new Uri(downloadUrl), downloadFileName);
+                        webClient.Dispose();
                         var downloadFileMd5 = Utils.GetFileMD5(downloadFileName);
                         var ossFileMD5 = ossFile.md5sum;
                         if (downloadFileMd5 != ossFileMD5)

@@ -25,8 +25,11 @@ namespace SymeLor
             {
                 string url = AppConfig.UpServerHOST + AppConfig.UpServerAPIGetBaseEnvUpdate;
                 HttpResponseMessage response = httpClient.GetAsync(url).GetAwaiter().GetResult();
-                isConnectSuccess = response.IsSuccessStatusCode;
+                // An error status or an unreadable body goes to the catch below, so action runs
+                // only with a freshly parsed list.
+                response.EnsureSuccessStatusCode();
                 App.baseEnvAPIBeans = JsonConvert.DeserializeObject<List<BaseEnvAPIBean>>(response.Content.ReadAsStringAsync().Result);
+                isConnectSuccess = response.IsSuccessStatusCode;
             }
             catch (Exception)
             {
