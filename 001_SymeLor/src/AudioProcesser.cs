@@ -22,7 +22,7 @@ namespace SymeLor
             public int lPrefixLength;                   // 切片前面的前缀样本数
             public List<float> modelInputSampleVector;  // 前缀 + 切片
             public List<float> modelOutputSampleVector; // 工作线程填入的输出
-            public int lSuffixlOverlap2;                // 工作线程留给下一块交叉淡化的样本数
+            public int lSuffixOverlap;                  // 工作线程留给下一块交叉淡化的样本数
         }
 
         public long chunkUseTimeMs;     // 工作线程处理一个切片的耗时 ms

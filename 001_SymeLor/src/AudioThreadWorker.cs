@@ -125,7 +125,7 @@ namespace SymeLor
 
             // Starts as zeros so the first crossfade blends against silence. Afterwards it holds
             // the previous chunk's full output.
-            List<float> lastModelInputSampleVector = new List<float>(new float[(int)(dProjectSampleRate * 120)]);
+            List<float> lastModelOutputSampleVector = new List<float>(new float[(int)(dProjectSampleRate * 120)]);
             // 0.1 s of audio, e.g. 4800 samples at 48 kHz. This is the denoise window size.
             int chunkSplitWindow = (int)(dProjectSampleRate * 0.1);
             while (!bWorkerNeedExit)
@@ -273,7 +273,7 @@ namespace SymeLor
                     if (lPrefixLength > DENOISE_WINDOW)
                     {
                         // Tail of the previous chunk's output, which fades out.
-                        List<float> conv_input1 = new List<float> (lastModelInputSampleVector.GetRange(lastModelInputSampleVector.Count - lCrossFadeLength, lCrossFadeLength));
+                        List<float> conv_input1 = new List<float> (lastModelOutputSampleVector.GetRange(lastModelOutputSampleVector.Count - lCrossFadeLength, lCrossFadeLength));
                         List<float> conv_input2 = new List<float>(outputAudio.GetRange((int)lPickupLength, outputAudio.Count - (int)lPickupLength));
                         List<float> conv0_prefix = conv_input2.GetRange(0, lCrossFadeLength);
                         List<float> pick_postfix = conv_input2.GetRange(lCrossFadeLength, conv_input2.Count- lCrossFadeLength);
@@ -302,14 +302,14 @@ namespace SymeLor
                     // The last lCrossFadeLength samples are held back. They are the tail of
                     // outputAudio that the next chunk fades out, so nothing plays twice. This
                     // throws if prefixOutput is shorter than the crossfade.
-                    int outputSizeewi = prefixOutput.Count - lCrossFadeLength;
-                    job.modelOutputSampleVector = prefixOutput.GetRange(0, outputSizeewi);
-                    job.lSuffixlOverlap2 = lCrossFadeLength;
+                    int outputSize = prefixOutput.Count - lCrossFadeLength;
+                    job.modelOutputSampleVector = prefixOutput.GetRange(0, outputSize);
+                    job.lSuffixOverlap = lCrossFadeLength;
                     modelOutputJobListLock.WaitOne();
                     modelOutputJobList.Add(job);
                     modelOutputJobListLock.ReleaseMutex();
                     // Keeps the full output so the next chunk can take its tail.
-                    lastModelInputSampleVector = outputAudio;
+                    lastModelOutputSampleVector = outputAudio;
                     chunkEndMs = DateTimeOffset.Now.ToUnixTimeMilliseconds();
                     chunkUseTimeMs = chunkEndMs - chunkStartMs;
                     App.audioProcesser.chunkUseTimeMs = chunkUseTimeMs;
