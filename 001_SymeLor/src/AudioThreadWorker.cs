@@ -37,8 +37,7 @@ namespace SymeLor
             List<float> y = new List<float>(windowsize);
             for (int i = 0; i < windowsize; i++)
             {
-                float x = x1[i] * hanningWindow[i + windowsize] + x2[i] * hanningWindow[i];
-                y.Add(x);
+                y.Add(x1[i] * hanningWindow[i + windowsize] + x2[i] * hanningWindow[i]);
             }
             return y;
         }
@@ -140,8 +139,7 @@ namespace SymeLor
                 // Only the oldest job is taken. The lock is released before the slow HTTP call so
                 // the producer is not blocked.
                 modelInputJobListLock.WaitOne();
-                int modelInputJobSize = modelInputJobList.Count;
-                if (modelInputJobSize > 0)
+                if (modelInputJobList.Count > 0)
                 {
                     job = modelInputJobList[0];
                     modelInputJobList.RemoveAt(0);
@@ -273,8 +271,8 @@ namespace SymeLor
                     if (lPrefixLength > DENOISE_WINDOW)
                     {
                         // Tail of the previous chunk's output, which fades out.
-                        List<float> conv_input1 = new List<float> (lastModelOutputSampleVector.GetRange(lastModelOutputSampleVector.Count - lCrossFadeLength, lCrossFadeLength));
-                        List<float> conv_input2 = new List<float>(outputAudio.GetRange((int)lPickupLength, outputAudio.Count - (int)lPickupLength));
+                        List<float> conv_input1 = lastModelOutputSampleVector.GetRange(lastModelOutputSampleVector.Count - lCrossFadeLength, lCrossFadeLength);
+                        List<float> conv_input2 = outputAudio.GetRange((int)lPickupLength, outputAudio.Count - (int)lPickupLength);
                         List<float> conv0_prefix = conv_input2.GetRange(0, lCrossFadeLength);
                         List<float> pick_postfix = conv_input2.GetRange(lCrossFadeLength, conv_input2.Count- lCrossFadeLength);
                         if (App.audioProcesserConfigBean.BEnableSOLA)

@@ -87,8 +87,7 @@ namespace SymeLor
                 if (ossFile.IsLocalFileExist)
                 {
                     //判断md5是否匹配
-                    string localMd5sum = Utils.GetFileMD5(localModelFile);
-                    ossFile.LocalMD5Sum = localMd5sum;
+                    ossFile.LocalMD5Sum = Utils.GetFileMD5(localModelFile);
                     // The match flag is read only after LocalMD5Sum has been stored on the bean.
                     if (!ossFile.IsLocalFileMD5Match)
                     {
@@ -117,8 +116,7 @@ namespace SymeLor
              string content = File.ReadAllText(infoJsonPath);
              ModelBean jsonModel= JsonConvert.DeserializeObject<ModelBean>(content);
             //校验文件列表
-             bool allFileListRight= checkFileListRight(folderPath,hubertModel.oss_files);
-            hubertModel.IsAllFileRight = allFileListRight;
+            hubertModel.IsAllFileRight = checkFileListRight(folderPath,hubertModel.oss_files);
              //校验版本号
              if(jsonModel.Version!= hubertModel.Version)
             {
@@ -170,8 +168,7 @@ namespace SymeLor
                     ModelBean jsonModel = JsonConvert.DeserializeObject<ModelBean>(content);
                     // The checksum pass runs before the version check, so IsAllFileRight and the
                     // per-file local fields are filled in even for models that need an update.
-                    bool allFileListRight = checkFileListRight(voiceModelDir, voiceModel.oss_files);
-                    voiceModel.IsAllFileRight = allFileListRight;
+                    voiceModel.IsAllFileRight = checkFileListRight(voiceModelDir, voiceModel.oss_files);
 
                     //校验版本号，需要更新
                     if (jsonModel.Version != voiceModel.Version)

@@ -112,8 +112,7 @@ namespace SymeLor
                 Array.Copy(audioB, i * SearchStepSampleSize, tempWindowAudioB, 0, searchWindowSampleSize);
                 // This is a raw dot product with no normalisation, so louder stretches of audioB
                 // score higher.
-                float co = Corr(firstWindowAudioA, tempWindowAudioB);
-                corr[i] = co;
+                corr[i] = Corr(firstWindowAudioA, tempWindowAudioB);
             }
 
             // 第三步：寻找最佳偏移
@@ -130,8 +129,7 @@ namespace SymeLor
                 }
             }
             // The offset is in samples, counted from the start of audioB.
-            int shift = maxCorrIndex * SearchStepSampleSize;
-            return shift;
+            return maxCorrIndex * SearchStepSampleSize;
         }
 
         /// <summary>

@@ -22,8 +22,7 @@ namespace SymeLor
                 using (FileStream fileStream = File.OpenRead(fileName))
                 {
                     byte[] hash = md5.ComputeHash(fileStream);
-                    string md5Str = System.BitConverter.ToString(hash).Replace("-", "").ToLower();
-                    return md5Str;
+                    return System.BitConverter.ToString(hash).Replace("-", "").ToLower();
                 }
             }
         }

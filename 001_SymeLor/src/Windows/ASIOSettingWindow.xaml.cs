@@ -147,7 +147,7 @@ namespace SymeLor.Windows
 
                 // Stores the first channel of the chosen pair, so the value is always even.
                 asioSelectInputChanelIndex = comboBox.SelectedIndex *2 ;
-                selectInputChanelName = (sender as ComboBox).SelectedItem.ToString();
+                selectInputChanelName = comboBox.SelectedItem.ToString();
             }
         }
 

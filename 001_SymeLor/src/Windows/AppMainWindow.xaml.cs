@@ -278,8 +278,7 @@ namespace SymeLor.Windows
                     {
                         // Network icons load straight from the model's download URL. Only the
                         // original-voice entry, which has no icon file, uses the bundled image.
-                        BitmapImage bitmapImage = new BitmapImage(new Uri(voiceModel.icon_file.download_url));
-                        voiceModelIconImage.Source = bitmapImage;
+                        voiceModelIconImage.Source = new BitmapImage(new Uri(voiceModel.icon_file.download_url));
                     }
                     else
                     {
