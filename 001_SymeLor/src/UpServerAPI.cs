@@ -51,7 +51,7 @@ namespace SymeLor
                 App.AdvertiseMap = JsonConvert.DeserializeObject<Dictionary<string, List<AdvertiseBean>>>(response.Content.ReadAsStringAsync().Result);
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             if (isSuccess)
@@ -82,7 +82,7 @@ namespace SymeLor
                 App.modelManager.HubertModel =modelBean;
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 System.Windows.Forms.MessageBox.Show("获取云端声音模型1失败!", "错误",
                                        System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -123,7 +123,7 @@ namespace SymeLor
                 App.modelManager.VoiceModelList = modelBeans;
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 System.Windows.Forms.MessageBox.Show("获取云端声音模型2失败!", "错误",
                                        System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -156,10 +156,8 @@ namespace SymeLor
 
                 isSuccess = response.IsSuccessStatusCode;
 
-                isSuccess = response.IsSuccessStatusCode;
-
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 System.Windows.Forms.MessageBox.Show("获取验证码失败!", "错误",
                                        System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -280,12 +278,10 @@ namespace SymeLor
                 HttpResponseMessage response = httpClient.PostAsync(url, new StringContent(jsonString, Encoding.UTF8, "application/json")).GetAwaiter().GetResult();
 
                 isSuccess = response.IsSuccessStatusCode;
-
-                isSuccess = response.IsSuccessStatusCode;
                
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 System.Windows.Forms.MessageBox.Show("注销失败!", "错误",
                                       System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);

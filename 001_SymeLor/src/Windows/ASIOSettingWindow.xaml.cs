@@ -78,7 +78,7 @@ namespace SymeLor.Windows
                 // disposed at the end of this handler.
                 App.deviceManager.AsioOut = new NAudio.Wave.AsioOut(selectASIODeviceName);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 System.Windows.Forms.MessageBox.Show("声卡初始化失败", "错误",
                                       System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
